@@ -1,0 +1,20 @@
+namespace Jalronor.Sdk.Desktop.Credentials;
+
+/// <summary>
+/// Why a field of an AWS credential's settings was refused, together with the field it refused -
+/// held, rather than raised, so that a form may show it by the right field, at once, and
+/// everything wrong with one's request be shown together and not by finding each field wrong in
+/// turn.
+/// </summary>
+public sealed record AwsCredentialRefusal
+{
+    /// <summary>
+    /// The field that was refused.
+    /// </summary>
+    public required AwsCredentialField Field { get; init; }
+
+    /// <summary>
+    /// Why it was.
+    /// </summary>
+    public required AwsCredentialRefusalReason Reason { get; init; }
+}

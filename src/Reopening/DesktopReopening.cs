@@ -1,0 +1,3 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Jalronor.Sdk.Desktop.Reopening;
