@@ -240,7 +240,7 @@ public sealed record RecordFileWriter<T>
     static async Task DisposeOnceAsync(Task<bool> pending, IAsyncEnumerator<T> enumerator)
     {
         // A fault or cancellation of the overtaken record is dropped, since no one reads it.
-        await pending.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+        await ((Task)pending).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
 
         // Nothing awaits this disposal, so whatever it ends in is swallowed rather than
         // left unobserved.
