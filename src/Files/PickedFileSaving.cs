@@ -32,7 +32,7 @@ internal static class PickedFileSaving
     {
         // The name is checked before the pick, so a bad name never opens the picker.
         ArgumentNullException.ThrowIfNull(pick);
-        FileName.ThrowIfNotAFileName(suggestedName);
+        FileName.ThrowIfNotAFileName(suggestedName, nameof(suggestedName));
         ArgumentNullException.ThrowIfNull(write);
         cancellationToken.ThrowIfCancellationRequested();
 

@@ -15,7 +15,7 @@ namespace Jalronor.Sdk.Desktop.Logs;
 // file, so the newest entry is always in the file itself.
 
 // Writes from anywhere in the app and not only from an ILogger.
-internal sealed class DesktopLogWriter : IDesktopPendingWriter
+internal sealed class DesktopLogWriter : IDesktopPendingWriter, IDisposable
 {
     // The size the log file keeps to.
     public const long Limit = 1_048_576;
