@@ -8,4 +8,4 @@ namespace Jalronor.Sdk.Desktop.Reopening;
 /// Reads the at-start project to restore — once per process. The answer is null when reopening
 /// is off, nothing is remembered, the take already happened, or the concern is not registered.
 /// </summary>
-internal sealed record TakeProjectToReopen : IQuery<string?>;
+public sealed record TakeProjectToReopen : IQuery<string?>;
