@@ -31,6 +31,6 @@ internal sealed class GetHistoryHandler<T> : IQueryHandler<GetHistory<T>, Histor
 		// Reads the whole scope once. Search, Skip and Take are then applied by Page to that read.
 		var read=await history.ReadForListingAsync(query.Scope, cancellationToken).ConfigureAwait(false);
 
-		return history.Page(read.Value, read.Catalog, query.Search, query.Skip, query.Take);
+		return history.Page(read.Entries, read.SetAside, query.Search, query.Skip, query.Take);
 	}
 }

@@ -11,6 +11,10 @@ namespace Jalronor.Sdk.Desktop.Layout;
 internal sealed record ToolWindowRecord
 {
 	/// <summary>The edge of the editor the tool window is docked against.</summary>
+	/// <remarks>
+	/// Enums are written as their names, so renaming a ToolWindowSide member stops saved layouts
+	/// from loading; being required, a missing side also fails deserialization.
+	/// </remarks>
 	public required ToolWindowSide Side { get; init; }
 
 	/// <summary>Where the tool window is among those of its <see cref="Side"/>.</summary>
@@ -29,7 +33,10 @@ internal sealed record ToolWindowRecord
 	public double? Share { get; init; }
 
 	/// <summary>How the tool window is <see cref="ToolWindowMode">shaped</see>.</summary>
-	public ToolWindowMode Mode { get; init; }
+	/// <remarks>
+	/// Entries saved without a mode load as Docked.
+	/// </remarks>
+	public ToolWindowMode Mode { get; init; } = ToolWindowMode.Docked;
 
 	/// <summary>The rectangle the tool window occupies, or <c>null</c> when it occupies nothing yet.</summary>
 	public BoundsRecord? Bounds { get; init; }

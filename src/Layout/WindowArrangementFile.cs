@@ -10,7 +10,7 @@ namespace Jalronor.Sdk.Desktop.Layout;
 /// The window arrangement kept in one document file, several scopes in it (the disk format laid out
 /// on <see cref="WindowLayoutRecords"/>). A failure to save it never shuts the application.
 /// </summary>
-internal sealed class WindowArrangementFile : IWindowArrangementStore, IDesktopPendingWriter
+internal sealed class WindowArrangementFile : IWindowArrangementStore, IDesktopPendingWriter, IDisposable, IAsyncDisposable
 {
 	/// <summary>The name of the window arrangement file.</summary>
 	public const string FileName = "window-layout.json";
