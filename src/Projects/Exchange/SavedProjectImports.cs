@@ -151,7 +151,7 @@ public sealed class SavedProjectImports<TDetails> where TDetails : ISavedProject
 			.Where(candidate => candidate is not null && candidate.Index >= 0 && candidate.Index < read.Count)
 			.DistinctBy(candidate => candidate.Index)
 			.OrderBy(candidate => candidate.Index)
-			.Select(candidate => (read[candidate.Index],
+			.Select(candidate => (Chosen(read[candidate.Index], candidate),
 				candidate.Id == Guid.Empty || stored.Projects.Any(saved => saved.Id.Value == candidate.Id) ? Identifier.New<SavedProjectId>() : new SavedProjectId(candidate.Id)))
 			.ToList();
 
@@ -195,7 +195,7 @@ public sealed class SavedProjectImports<TDetails> where TDetails : ISavedProject
 	/// The projects a set of arrivals are actually placed as against the given list, in the arrivals' order, each with
 	/// the project whose name it would have taken, and with its secrets accounted for by the exchange rules.
 	/// </summary>
-	IReadOnlyList<(SavedProject<TDetails> Project, ImportNameTaken? TakenBy)> Arrivals(IReadOnlyList<SavedProject<TDetails>> saved, IReadOnlyList<(ExchangedConnection<TDetails> Exchanged, SavedProjectId Id)> arriving)
+	IReadOnlyList<(SavedProject<TDetails> Project, ImportNameTaken TakenBy)> Arrivals(IReadOnlyList<SavedProject<TDetails>> saved, IReadOnlyList<(ExchangedConnection<TDetails> Exchanged, SavedProjectId Id)> arriving)
 	{
 		// Placement runs against the list passed in, so the preview and the save can settle on
 		// different names when the list changed between them. The current UI culture goes along,
@@ -206,7 +206,14 @@ public sealed class SavedProjectImports<TDetails> where TDetails : ISavedProject
 		// Placed returns one entry per arrival in the same order.
 		return [.. placed.Select((each, index) => (
 			_rules.Arrived(each.Project, arriving[index].Exchanged.SecretsGiven, [.. arriving[index].Exchanged.SecretsCarried.Keys]),
-			each.TakenBy))];
+			each.Taken))];
+	}
+
+	/// <summary>The connection with the person's choices on its candidate: its name, its folder (none when blank) and whether it is a favourite.</summary>
+	static ExchangedConnection<TDetails> Chosen(ExchangedConnection<TDetails> exchanged, ImportCandidate candidate)
+	{
+		var project = exchanged.Project.MarkedFavorite(candidate.Favorite).MovedTo(ProjectFolderName.TryParse(candidate.Folder, out var folder, out _) ? folder : null);
+		return exchanged with { Project = SavedProjectName.TryParse(candidate.Name, out var name, out _) ? project.Renamed(name) : project };
 	}
 
 	/// <summary>The key files a project refers to that this machine cannot find.</summary>
