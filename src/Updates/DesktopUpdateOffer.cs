@@ -183,7 +183,7 @@ public sealed class DesktopUpdateOffer : IDisposable
 		{
 			// A synchronous throw from starting the download is caught here and marks the offer
 			// failed, unless it is a cancellation by disposal.
-			downloading = _updates.DownloadAsync(offered.Update, new Downloaded(this), downloadedTo).AsTask();
+			downloading = AppliedAsync(_updates.ApplyAsync(offered.Update, new Downloaded(this), MayRestartAsync, downloadedTo));
 		}
 		catch (System.Exception exception) when (exception is not OperationCanceledException || !downloadedTo.IsCancellationRequested)
 		{
@@ -222,6 +222,22 @@ public sealed class DesktopUpdateOffer : IDisposable
 		}
 
 		Changed?.Invoke();
+	}
+
+	/// <summary>Tells a restart that was allowed during <paramref name="applying"/> how it went, once it has.</summary>
+	private async Task AppliedAsync(Task applying)
+	{
+		try
+		{
+			await applying.ConfigureAwait(false);
+		}
+		catch (System.Exception failure)
+		{
+			await EndRestartAsync(failure).ConfigureAwait(false);
+			throw;
+		}
+
+		await EndRestartAsync(null).ConfigureAwait(false);
 	}
 
 	/// <summary>Applies the update of the desktop app being offered.</summary>

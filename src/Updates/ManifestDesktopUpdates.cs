@@ -110,9 +110,7 @@ public sealed class ManifestDesktopUpdates : IDesktopUpdates
         };
         // The policy is read with a second request only once an update is to be offered; failing
         // to read it leaves the update offered but not mandatory.
-        update.Mandatory = await _policy.RequiresUpdateAsync(cancellationToken).ConfigureAwait(false);
-
-        return update;
+        return update with { Mandatory = await _policy.RequiresUpdateAsync(cancellationToken).ConfigureAwait(false) };
     }
 
     /// <summary>

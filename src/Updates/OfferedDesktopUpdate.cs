@@ -26,4 +26,7 @@ public sealed record OfferedDesktopUpdate
 
     /// <summary>Whether installing the update failed.</summary>
     public bool Failed { get; init; }
+
+    /// <summary>Where the downloaded package of the update lies, or none while it is not downloaded.</summary>
+    public string? Package { get; init; }
 }
