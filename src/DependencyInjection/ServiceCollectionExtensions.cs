@@ -35,6 +35,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using Dispatcher = Jalronor.Sdk.Application.Dispatching.Dispatcher;
 
 namespace Jalronor.Sdk.Desktop.DependencyInjection;
 
