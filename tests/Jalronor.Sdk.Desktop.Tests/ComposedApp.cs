@@ -14,7 +14,7 @@ public sealed class ComposedApp : IAsyncDisposable
         compose(services);
         Provider = services.BuildServiceProvider();
         Scope = Provider.CreateScope();
-        Dispatcher = Scope.ServiceProvider.GetRequiredService<IDispatcher>();
+        Dispatcher = Scope.ServiceProvider.GetService<IDispatcher>()!;
     }
 
     /// <summary>The console machine of an app whose process is recorded, and what else <paramref name="compose"/> adds.</summary>
