@@ -28,18 +28,24 @@ internal sealed class InMemorySavedProjectsStore<TDetails>(IReadOnlyList<SavedPr
             var updated = change(_projects);
             if (updated is null)
                 return ValueTask.CompletedTask;
-            // The list is one file: a duplicated id or a null project is not data the app
-            // can read back, and this one must keep saying so rather than drift.
-            if (updated.Any(static project => project is null)
-                || updated.Select(static project => project.Id).Distinct().Count() != updated.Count
-                || updated.Any(static project => project.MissingSecrets.Any(string.IsNullOrWhiteSpace)))
-            {
-                // Throwing before the assignment leaves the previous list in place.
-                throw new InvalidOperationException(
-                    "The saved projects are not kept: two of them have the same id or one waits for a secret without a name.");
-            }
+            // Throwing before the assignment leaves the previous list in place.
+            ThrowIfNotKept(updated);
             _projects = updated;
         }
         return ValueTask.CompletedTask;
+    }
+
+    /// <summary>Refuses a list that cannot be kept: every store of the saved projects makes these checks.</summary>
+    internal static void ThrowIfNotKept(IReadOnlyList<SavedProject<TDetails>> updated)
+    {
+        // The list is one file: a duplicated id or a null project is not data the app
+        // can read back, and this one must keep saying so rather than drift.
+        if (updated.Any(static project => project is null)
+            || updated.Select(static project => project.Id).Distinct().Count() != updated.Count
+            || updated.Any(static project => project.MissingSecrets.Any(string.IsNullOrWhiteSpace)))
+        {
+            throw new InvalidOperationException(
+                "The saved projects are not kept: two of them have the same id or one waits for a secret without a name.");
+        }
     }
 }

@@ -78,15 +78,7 @@ internal sealed class SavedProjectsFile<TDetails> : ISavedProjectsStore<TDetails
                 return;
             }
 
-            // The same checks as the store in memory: the file must read back as it was kept.
-            if (updated.Any(static project => project is null)
-                || updated.Select(static project => project.Id).Distinct().Count() != updated.Count
-                || updated.Any(static project => project.MissingSecrets.Any(string.IsNullOrWhiteSpace)))
-            {
-                throw new InvalidOperationException(
-                    "The saved projects are not kept: two of them have the same id or one waits for a secret without a name.");
-            }
-
+            InMemorySavedProjectsStore<TDetails>.ThrowIfNotKept(updated);
             var document = DocumentOf(updated);
             if (soon)
             {

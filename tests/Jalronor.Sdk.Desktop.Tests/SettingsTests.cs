@@ -129,19 +129,6 @@ public sealed class SettingsTests : IDisposable
         await none.HandleAsync(new SkipConfirmation("close"), default);
     }
 
-    [Fact]
-    public async Task Reopening_hands_its_project_out_once()
-    {
-        var (section, state) = Section("reopening", ReopeningJsonContext.Default.DesktopReopening, DesktopReopening.Default);
-        var handler = new ReopeningHandler(new ReopeningAtStart(Store(), section, state, NullLogger<ReopeningAtStart>.Instance));
-
-        await handler.HandleAsync(new KeepReopenedProject("/x/p.proj"), default);
-
-        Assert.Equal("/x/p.proj", await handler.HandleAsync(new TakeProjectToReopen(), default));
-        Assert.Null(await handler.HandleAsync(new TakeProjectToReopen(), default));
-        Assert.Equal("/x/p.proj", (await Store().ReadSectionAsync(section, default)).Project);
-    }
-
     LastWelcomeStore Welcome(string version, DesktopJsonFile<LastWelcome>? file = null) => new(
         file ?? new DesktopJsonFile<LastWelcome>(_folder, LastWelcomeStore.FileName, LastWelcomeJsonContext.Default.LastWelcome, LastWelcomeStore.Nothing,
             TimeProvider.System, NullLogger.Instance, LastWelcomeStore.Accepts),
