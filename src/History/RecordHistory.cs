@@ -30,5 +30,5 @@ internal sealed class RecordHistoryHandler<T>(ExecutionHistory<T> history) : ICo
 
     /// <summary>The record's attachment, read-only; <c>null</c> when it carries none.</summary>
     private static ReadOnlyMemory<byte>? AttachmentOf(RecordHistory<T> command) =>
-        command.Attachment is { } attachment ? (ReadOnlyMemory<byte>)attachment : null;
+        command.Attachment is { } attachment ? (ReadOnlyMemory<byte>?)attachment : null;
 }

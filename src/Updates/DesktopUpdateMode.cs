@@ -9,6 +9,6 @@ public enum DesktopUpdateMode
     /// <summary>The app installs it itself.</summary>
     Install,
 
-    /// <summary>The app applies it in place.</summary>
-    ApplyInPlace,
+    /// <summary>The app applies it in place: the same mode as <see cref="Install"/>, under another name.</summary>
+    ApplyInPlace = Install,
 }

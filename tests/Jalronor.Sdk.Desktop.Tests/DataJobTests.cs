@@ -26,6 +26,8 @@ public sealed class DataJobTests
         Assert.Equal(["select 2", "select 1"], (await d.QueryAsync(new GetHistory<string>("main"))).Entries.Select(e => e.Item));
         Assert.Equal("select 1", (await d.QueryAsync(new GetHistoryEntry<string>("main", first.Id))).Item);
         Assert.Equal([2, 3], await d.QueryAsync(new GetHistoryAttachment("runs", "main", first.Id, Offset: 1)));
+        Assert.False(second.HasAttachment);
+        Assert.Null(await d.QueryAsync(new GetHistoryAttachment("runs", "main", second.Id)));
         Assert.Equal("scope", (await Assert.ThrowsAsync<ArgumentException>(() => d.SendAsync(new RecordHistory<string>("bad scope", "x")))).ParamName);
 
         await d.SendAsync(new ForgetHistoryEntry("runs", "main", second.Id));
@@ -51,7 +53,7 @@ public sealed class DataJobTests
             await d.SendAsync(new DismissHistorySetAside("runs", "main"));
         }
 
-        await Assert.ThrowsAnyAsync<Exception>(() => d.SendAsync(new ClearHistory("none", "main")));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => d.SendAsync(new ClearHistory("none", "main")));
     }
 
     [Theory]

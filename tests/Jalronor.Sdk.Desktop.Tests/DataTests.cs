@@ -75,7 +75,7 @@ public sealed class DataTests : IDisposable
         await new ClearHistoryHandler(new HistoryByName([damaged])).HandleAsync(new("RUNS", "main"), default);
         Assert.Empty((await History().ListAsync("main", null, default)).Entries);
         Assert.Empty(Directory.GetFiles(ScopeFolder, "*.bin", SearchOption.AllDirectories));
-        await Assert.ThrowsAnyAsync<Exception>(() => new ClearHistoryHandler(new HistoryByName([damaged])).HandleAsync(new("none", "main"), default));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new ClearHistoryHandler(new HistoryByName([damaged])).HandleAsync(new("none", "main"), default));
     }
 
     EditorSessionsFile<JsonObject> Sessions() => new(

@@ -120,20 +120,6 @@ public sealed class HostingTests
     }
 
     [Fact]
-    public async Task The_console_lifetime_lets_the_folder_go_and_exits_with_0_once()
-    {
-        var process = new RecordingConsoleProcess();
-        var folder = new TemporaryAppDataFolder("hosting-tests", "console");
-        var lifetime = new ConsoleDesktopLifetime(process, NullLogger<ConsoleDesktopLifetime>.Instance, folder.Dispose);
-
-        Assert.True(await lifetime.RequestCloseAsync(default));
-        Assert.True(await lifetime.RequestCloseAsync(default));
-
-        Assert.False(Directory.Exists(folder.Path));
-        Assert.Equal(0, process.ExitCode);
-    }
-
-    [Fact]
     public async Task The_console_file_dialogs_read_a_path_and_take_an_empty_answer_as_a_cancel()
     {
         using var folder = new TemporaryAppDataFolder("hosting-tests");

@@ -13,11 +13,12 @@ public sealed class ProjectsJobTests
     sealed class Removals : IDomainEventHandler<SavedProjectRemoved>
     {
         public List<SavedProjectRemoved> Heard { get; } = [];
+        public Exception? Fault { get; set; }
 
         public Task HandleAsync(SavedProjectRemoved domainEvent, CancellationToken cancellationToken)
         {
             Heard.Add(domainEvent);
-            return Task.CompletedTask;
+            return Fault is null ? Task.CompletedTask : throw Fault;
         }
     }
 
@@ -86,6 +87,8 @@ public sealed class ProjectsJobTests
         await d.SendAsync(new RemoveSavedProject<Db>(copy.Id.Value));
         Assert.Equal(copy.Id, Assert.Single(removals.Heard).Id);
         Assert.Equal(2, (await d.QueryAsync(new ListSavedProjects<Db>())).Projects.Count);
+        removals.Fault = new InvalidOperationException("heard");
+        Assert.Same(removals.Fault, await Assert.ThrowsAsync<InvalidOperationException>(() => d.SendAsync(new RemoveSavedProject<Db>(work.Id.Value))));
         if (onFile)
             Assert.Contains("House", File.ReadAllText(Path.Combine(app.DataPath, "projects.json")));
     }
@@ -106,7 +109,7 @@ public sealed class ProjectsJobTests
 
         var preview = await d.QueryAsync(new ReadConnectionsToImport<Db>(exported.Path));
         var candidate = Assert.Single(preview.Candidates);
-        Assert.Equal(("Home (2)", ImportNameTaken.Saved, "Home.local"), (candidate.Name, candidate.NameTakenBy, candidate.Summary));
+        Assert.Equal(("Home (2)", ImportNameTaken.Saved, "Home.local", ""), (candidate.Name, candidate.NameTakenBy, candidate.Summary, candidate.Folder));
         Assert.False((await d.QueryAsync(new ReadConnectionsToImport<Db>(" "))).IsReadable);
 
         var imported = await d.SendAsync(new ImportSavedProjects<Db>(exported.Path, [candidate]));

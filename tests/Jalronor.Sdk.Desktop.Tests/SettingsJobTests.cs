@@ -86,6 +86,8 @@ public sealed class SettingsJobTests
 
             Assert.Equal(("fr-FR", "fr-FR", "fr-FR"), (choice.Chosen, choice.InForce, Assert.Single(choice.Offered)));
             Assert.Equal("fr-FR", CultureInfo.DefaultThreadCurrentUICulture?.Name);
+            await app.Dispatcher.SendAsync(new ChooseCulture("no such culture!"));
+            Assert.Equal(("no such culture!", "fr-FR"), ((await app.Dispatcher.QueryAsync(new GetCultureChoice())).Chosen, CultureInfo.DefaultThreadCurrentUICulture?.Name));
             await app.Dispatcher.SendAsync(new ChooseCulture("  "));
             Assert.Null((await app.Dispatcher.QueryAsync(new GetCultureChoice())).Chosen);
         }
@@ -141,6 +143,7 @@ public sealed class SettingsJobTests
         Assert.Equal(new ReopeningChoice { Registered = true, AtStart = true }, await app.Dispatcher.QueryAsync(new GetReopening()));
         await app.Dispatcher.SendAsync(new KeepReopenedProject("/x/p.proj"));
         await app.Dispatcher.SendAsync(new ForgetReopenedProject());
+        Assert.DoesNotContain("p.proj", File.ReadAllText(Path.Combine(app.DataPath, "settings.json")));
         await app.Dispatcher.SendAsync(new KeepReopenedProject("/x/q.proj"));
         await app.Dispatcher.SendAsync(new ChooseReopening(false));
         Assert.False((await app.Dispatcher.QueryAsync(new GetReopening())).AtStart);

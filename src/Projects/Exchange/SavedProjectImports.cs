@@ -116,7 +116,7 @@ public sealed class SavedProjectImports<TDetails> where TDetails : ISavedProject
 				Summary = project.Details.Summary,
 				Initials = project.Initials,
 				Color = project.Color,
-				Folder = project.Folder?.Value,
+				Folder = project.Folder?.Value ?? "",
 				NewFolder = project.Folder is { } folder && SavedProjectFolders.Named(stored.Projects, folder) is null,
 				Favorite = project.Favorite,
 				Tunneled = _rules.Tunneled(project),

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Jalronor.Sdk.Domain;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -22,7 +23,7 @@ public sealed class DomainEventPublisher(IServiceProvider services) : IDomainEve
             foreach (object? handler in _services.GetServices(handlerType))
             {
                 await ((Task)handlerType.GetMethod(nameof(IDomainEventHandler<IDomainEvent>.HandleAsync))!
-                    .Invoke(handler, [domainEvent, cancellationToken])!).ConfigureAwait(false);
+                    .Invoke(handler, BindingFlags.DoNotWrapExceptions, null, [domainEvent, cancellationToken], null)!).ConfigureAwait(false);
             }
         }
 

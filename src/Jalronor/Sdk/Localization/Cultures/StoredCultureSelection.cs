@@ -9,7 +9,10 @@ public sealed class StoredCultureSelection(ICultureStore store, ICultureSelectio
 {
     private readonly ICultureStore _store = store ?? throw new ArgumentNullException(nameof(store));
 
-    /// <summary>Reads the kept culture and makes it the current UI culture; with none kept, nothing changes.</summary>
+    /// <summary>
+    /// Reads the kept culture and makes it the current UI culture; with none kept, or without a selection service a
+    /// kept name that names no culture, nothing changes.
+    /// </summary>
     public async ValueTask ReadAsync(CancellationToken cancellationToken)
     {
         string? name = await _store.ReadAsync(cancellationToken).ConfigureAwait(false);
@@ -18,7 +21,16 @@ public sealed class StoredCultureSelection(ICultureStore store, ICultureSelectio
             return;
         }
 
-        CultureInfo culture = selection?.Resolve(name) ?? CultureInfo.GetCultureInfo(name);
+        CultureInfo culture;
+        try
+        {
+            culture = selection?.Resolve(name) ?? CultureInfo.GetCultureInfo(name);
+        }
+        catch (CultureNotFoundException) when (selection is null)
+        {
+            return;
+        }
+
         CultureInfo.CurrentUICulture = culture;
         CultureInfo.DefaultThreadCurrentUICulture = culture;
     }
