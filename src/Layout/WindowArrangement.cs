@@ -265,11 +265,9 @@ public sealed record WindowArrangement : IEquatable<WindowArrangement>
             Share = null,
         });
         windows = Ordered(windows, name, side, before);
-        // The pair is built from the windows before the move: every window already on the side,
-        // plus other and name. The hash set drops name again when it was already there. Two
-        // windows on the side plus a newcomer give three members, each with a share of 1/3.
-        var pair = this.Windows.Where(window => window.Value.Side == side && window.Key != other)
-            .Select(window => window.Key).Append(other).Append(name).ToHashSet(StringComparer.Ordinal);
+        // The pair is other and name alone, each with a share of 1/2. The side's other windows
+        // keep their state, save that the open docked ones are hidden.
+        var pair = new[] { other, name }.ToHashSet(StringComparer.Ordinal);
         var share = 1.0 / pair.Count;
         foreach (var (window, state) in windows)
         {

@@ -335,16 +335,18 @@ public sealed class ProjectListLines
 		return ids;
 	}
 
-	/// <summary>The projects among <paramref name="ids"/>, in the order their lines show them.</summary>
+	/// <summary>The projects among <paramref name="ids"/>, in the order their lines show them, once each.</summary>
+	/// <remarks>A project shown among <see cref="ProjectShelf.Favorites"/> and among the <see cref="ProjectShelf.Loose"/> projects is taken at its first line.</remarks>
 	public IReadOnlyList<ProjectEntry> ProjectsAmong(IReadOnlySet<string> ids)
 	{
 		ArgumentNullException.ThrowIfNull(ids);
 
 		var projects = new List<ProjectEntry>(ids.Count);
+		var taken = new HashSet<string>(StringComparer.Ordinal);
 
 		foreach (var line in _lines)
 		{
-			if (line.Project is { } project && ids.Contains(project.Id))
+			if (line.Project is { } project && ids.Contains(project.Id) && taken.Add(project.Id))
 				projects.Add(project);
 		}
 

@@ -22,19 +22,20 @@ internal static class Csv
 	{
 		for (var record = await RecordAsync(text, delimiter, most, cancellationToken); record is not null; record = await RecordAsync(text, delimiter, most, cancellationToken))
 		{
-			// An oversized record before the header stops the search and reports its line.
-			if (record.TooLarge) return new Header([], record.Line, true);
+			// An oversized record or an unclosed quote before the header stops the search and
+			// reports its line.
+			if (record.TooLarge || record.Unclosed) return new Header([], record.Line, record.TooLarge, record.Unclosed);
 			if (!record.Blank) return new Header(record.Cells, record.Line, false);
 		}
 		return new Header([], text.Line, false);
 	}
 
-	public static async IAsyncEnumerable<RecordFileEntry> ReadAsync(RecordFileText text, char? delimiter, IReadOnlyList<string> header, int? headerTooLargeAt, int most, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken)
+	public static async IAsyncEnumerable<RecordFileEntry> ReadAsync(RecordFileText text, char? delimiter, IReadOnlyList<string> header, int? headerTooLargeAt, bool headerUnclosed, int most, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken)
 	{
 		if (headerTooLargeAt is { } recordTooLarge) yield return new RecordFileEntry
 		{
 			Line = recordTooLarge,
-			Fault = RecordFileFault.RecordTooLarge,
+			Fault = headerUnclosed ? RecordFileFault.UnclosedQuote : RecordFileFault.RecordTooLarge,
 		};
 		else if (header.Count > 0) while (true)
 			{
@@ -205,7 +206,7 @@ internal static class Csv
 		if (!trimmed.IsEmpty) lines.Add(trimmed.ToString());
 	}
 
-	public sealed record Header(IReadOnlyList<string> Cells, int Line, bool TooLarge);
+	public sealed record Header(IReadOnlyList<string> Cells, int Line, bool TooLarge, bool Unclosed = false);
 
 	private sealed record Record(int Line, IReadOnlyList<string> Cells, bool Blank, bool Unclosed, bool TooLarge);
 }

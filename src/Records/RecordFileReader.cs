@@ -133,7 +133,7 @@ public static class RecordFileReader
       RecordFileFormat.JsonLines =>
         JsonLines.ReadAsync(text, reading.MaxRecordLength, cancellationToken),
       _ => Csv.ReadAsync(text, Csv.CharOf(layout.Delimiter!.Value), layout.Header,
-        layout.HeaderTooLargeAt, reading.MaxRecordLength, cancellationToken),
+        layout.HeaderTooLargeAt, layout.HeaderUnclosed, reading.MaxRecordLength, cancellationToken),
     };
 
   private static async Task<Layout> LayoutAsync(RecordFileText text, RecordFileFormat format,
@@ -152,10 +152,10 @@ public static class RecordFileReader
 
       var header = await Csv.HeaderAsync(text, Csv.CharOf(delimiter.Value),
         reading.MaxRecordLength, cancellationToken);
-      // For an oversized header, the header is left empty and its line is passed on through
-      // HeaderTooLargeAt to the CSV reader.
-      return header.TooLarge
-        ? new(RecordFileFormat.Csv, delimiter, [], header.Line)
+      // For an oversized or unclosed header, the header is left empty and its line is passed on
+      // through HeaderTooLargeAt to the CSV reader, with HeaderUnclosed telling the two apart.
+      return header.TooLarge || header.Unclosed
+        ? new(RecordFileFormat.Csv, delimiter, [], header.Line, header.Unclosed)
         : new(RecordFileFormat.Csv, delimiter, header.Cells);
     }
 
@@ -221,5 +221,5 @@ public static class RecordFileReader
 
   /// <summary>What was determined of how a file is laid out.</summary>
   private sealed record Layout(RecordFileFormat Format, RecordFileDelimiter? Delimiter,
-    IReadOnlyList<string>? Header, int? HeaderTooLargeAt = null);
+    IReadOnlyList<string>? Header, int? HeaderTooLargeAt = null, bool HeaderUnclosed = false);
 }

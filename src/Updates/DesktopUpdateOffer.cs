@@ -202,6 +202,21 @@ public sealed class DesktopUpdateOffer : IDisposable
 			OfferAgain(false);
 			return;
 		}
+		catch (OperationCanceledException) when (!downloadedTo.IsCancellationRequested)
+		{
+			// The caller stopped waiting, and the download goes on: the offer stays downloading, so
+			// no second download starts, until a fault or cancellation of this one ends it.
+			_ = downloading.ContinueWith(ended =>
+			{
+				if (ended.Exception is { } failure)
+				{
+					_logger.LogWarning(failure.InnerException, "The update of the desktop app to {Version} could not be downloaded.", offered.Update.Version);
+				}
+
+				OfferAgain(ended.IsFaulted);
+			}, CancellationToken.None, TaskContinuationOptions.NotOnRanToCompletion, TaskScheduler.Default);
+			throw;
+		}
 		catch (System.Exception exception) when (exception is not OperationCanceledException || !downloadedTo.IsCancellationRequested)
 		{
 			_logger.LogWarning(exception, "The update of the desktop app to {Version} could not be downloaded.", offered.Update.Version);
@@ -217,8 +232,9 @@ public sealed class DesktopUpdateOffer : IDisposable
 				return;
 			}
 
-			// When another update has been offered meanwhile, this download does not apply to it.
-			_offered = _offered.Update != offered.Update ? _offered with { Downloading = false } : _offered with { Progress = 100, Restarting = false };
+			// When another version has been offered meanwhile, this download does not apply to it. The
+			// same version made mandatory during the download is still this one.
+			_offered = _offered.Update.Version != offered.Update.Version ? _offered with { Downloading = false } : _offered with { Progress = 100, Restarting = false };
 		}
 
 		Changed?.Invoke();

@@ -76,7 +76,9 @@ public sealed class DataJobTests
     }
 
     static void Declare(WindowLayoutDefaults layout) => layout
-        .ToolWindow("explorer", new ToolWindowPosition { Side = ToolWindowSide.Left, Size = 250, IsOpen = true });
+        .ToolWindow("explorer", new ToolWindowPosition { Side = ToolWindowSide.Left, Size = 250, IsOpen = true })
+        .ToolWindow("outline", new ToolWindowPosition { Side = ToolWindowSide.Left, Order = 1, Size = 250 })
+        .ToolWindow("terminal", new ToolWindowPosition { Side = ToolWindowSide.Bottom, Size = 200, IsOpen = true });
 
     [Theory]
     [InlineData(true)]
@@ -89,6 +91,9 @@ public sealed class DataJobTests
         var d = app.Dispatcher;
         var declared = await d.QueryAsync(new GetWindowArrangement("main"));
 
+        await d.SendAsync(new SaveWindowArrangement("split", declared.SplitWith("terminal", "explorer")));
+        var split = await d.QueryAsync(new GetWindowArrangement("split"));
+        Assert.Equal((false, 0.5, 0.5), (split.PositionOf("outline").IsOpen, split.PositionOf("explorer").Share, split.PositionOf("terminal").Share));
         await d.SendAsync(new SaveWindowArrangement("main", declared.Resized("explorer", 320)));
         Assert.Equal(320, (await d.QueryAsync(new GetWindowArrangement("main"))).PositionOf("explorer").Size);
         await d.SendAsync(new ForgetWindowArrangement("main"));

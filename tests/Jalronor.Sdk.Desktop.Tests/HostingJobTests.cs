@@ -123,6 +123,49 @@ public sealed class HostingJobTests
         Assert.Equal(clock.GetUtcNow(), offer.LastChecked);
     }
 
+    sealed class HeldUpdates : IDesktopUpdates
+    {
+        public DesktopUpdate Found { get; set; } = new() { Version = "2.0.0", Mode = DesktopUpdateMode.Install };
+        public List<TaskCompletionSource> Downloads { get; } = [];
+
+        public Task<DesktopUpdate?> CheckAsync(CancellationToken cancellationToken) => Task.FromResult<DesktopUpdate?>(Found);
+
+        public Task ApplyAsync(DesktopUpdate update, IProgress<int>? progress, Func<CancellationToken, Task<bool>> mayRestart, CancellationToken cancellationToken)
+        {
+            Downloads.Add(new(TaskCreationOptions.RunContinuationsAsynchronously));
+            return Downloads[^1].Task;
+        }
+    }
+
+    [Fact]
+    public async Task A_download_goes_on_when_its_caller_stops_waiting_and_ends_once_its_update_turns_mandatory()
+    {
+        var source = new HeldUpdates();
+        await using var app = ComposedApp.OnConsole(services => services.AddSingleton<IDesktopUpdates>(source).AddDesktopUpdates(Configuration(null, "1.0.0")));
+        var d = app.Dispatcher;
+        var offer = app.Get<DesktopUpdateOffer>();
+        await d.SendAsync(new CheckForDesktopUpdate());
+
+        using var stop = new CancellationTokenSource();
+        var waiting = d.SendAsync(new DownloadDesktopUpdate(), stop.Token);
+        stop.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => waiting);
+        await d.SendAsync(new DownloadDesktopUpdate());
+        Assert.Equal((1, true, false), (source.Downloads.Count, offer.Offered!.Downloading, offer.Offered.Failed));
+        var ended = new TaskCompletionSource();
+        offer.Changed += () => { if (offer.Offered is { Downloading: false }) ended.TrySetResult(); };
+        source.Downloads[0].SetException(new IOException("The line dropped."));
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.True(offer.Offered!.Failed);
+
+        var downloading = d.SendAsync(new DownloadDesktopUpdate());
+        source.Found = source.Found with { Mandatory = true };
+        await d.SendAsync(new CheckForDesktopUpdate());
+        source.Downloads[1].SetResult();
+        await downloading;
+        Assert.Equal((true, 100), (offer.Offered!.Mandatory, offer.Offered.Progress));
+    }
+
     [Fact]
     public async Task The_update_options_refuse_a_relative_feed_on_start()
     {

@@ -114,7 +114,8 @@ public sealed class ProjectsJobTests
 
         var imported = await d.SendAsync(new ImportSavedProjects<Db>(exported.Path, [candidate]));
         var arrived = (await d.QueryAsync(new GetSavedProject<Db>(Assert.Single(imported.Imported))))!;
-        Assert.Equal(("Home (2)", "password"), (arrived.Name.Value, Assert.Single(arrived.MissingSecrets)));
+        Assert.Equal("Home (2)", arrived.Name.Value);
+        Assert.Equal(["password", "key"], arrived.MissingSecrets);
         Assert.True((await d.SendAsync(new ImportSavedProjects<Db>(null, [candidate]))).IsUnreadable);
     }
 }

@@ -14,7 +14,7 @@ namespace Jalronor.Sdk.Desktop.Tests;
 public sealed record Db(string Host) : ISavedProjectDetails
 {
     [JsonIgnore] public IReadOnlyList<string> SecretsNeeded => ["password"];
-    [JsonIgnore] public IReadOnlyList<string> SecretNames => ["password"];
+    [JsonIgnore] public IReadOnlyList<string> SecretNames => ["password", "key"];
     [JsonIgnore] public string Summary => Host;
 }
 
@@ -84,6 +84,15 @@ public sealed class ProjectsTests : IDisposable
     }
 
     [Fact]
+    public void A_project_on_both_shelves_is_taken_once_among_the_ids()
+    {
+        var home = new ProjectEntry { Id = "home", Name = "Home", Initials = "H", Color = IdentityColor.Teal, Detail = "db", Favorite = true };
+        var lines = ProjectListLines.Of(new SavedProjectShelves<ProjectEntry> { Favorites = [home], Loose = [home], Folders = [] });
+
+        Assert.Same(home, Assert.Single(lines.ProjectsAmong(new HashSet<string> { "home" })));
+    }
+
+    [Fact]
     public async Task An_export_reads_back_as_an_import_with_a_clashing_name_numbered_and_secrets_carried()
     {
         var store = Store();
@@ -105,7 +114,7 @@ public sealed class ProjectsTests : IDisposable
         var imported = await new ImportSavedProjectsHandler<Db>(imports).HandleAsync(new(exported.Path, [candidate with { Favorite = true, Folder = "Imported" }]), default);
         var arrived = (await store.ReadAsync(default)).Projects.Single(project => project.Id.Value == Assert.Single(imported.Imported));
         Assert.Equal(("Home (2)", true, "Imported"), (arrived.Name.Value, arrived.Favorite, arrived.Folder?.Value));
-        Assert.Empty(arrived.MissingSecrets);
+        Assert.Equal(["key"], arrived.MissingSecrets);
         Assert.Equal("hunter2", await secrets.ReadAsync(arrived.Id, "password"));
     }
 

@@ -65,6 +65,8 @@ public sealed class RecordFileTests
 
         var quote = await RecordFileReader.ReadAsync(Text("a,b\n1,\"x\n"), RecordFileFormat.Csv, CancellationToken.None).ToListAsync();
         Assert.Equal(RecordFileFault.UnclosedQuote, quote.Last().Fault);
+        var header = await RecordFileReader.ReadAsync(Text("\"a,b\n1,2\n"), RecordFileFormat.Csv, CancellationToken.None).ToListAsync();
+        Assert.Equal((RecordFileFault.UnclosedQuote, 1), (Assert.Single(header).Fault!.Value, header[0].Line));
 
         var lines = await RecordFileReader.ReadAsync(Text("{\"a\":1}\n2\n{bad}\n"), RecordFileFormat.JsonLines, CancellationToken.None).ToListAsync();
         Assert.Equal([null, null, RecordFileFault.InvalidJson], lines.Select(e => e.Fault));

@@ -148,10 +148,11 @@ internal sealed class ExportSavedProjectsHandler<TDetails> : ICommandHandler<Exp
     var order = project.Details.SecretNames.ToList();
 
     // Whatever the form is to say is needed, and does not already carry its password: what went out
-    // needing it, and whatever is known to need it and never brought over here.
+    // needing it, whatever is known to need it and never brought over here, and every name the
+    // details give, stored or not.
     var asked = project.SecretsNeeded
       .Union(project.MissingSecrets, StringComparer.Ordinal)
-      .Union(kept.Keys, StringComparer.Ordinal)
+      .Union(order, StringComparer.Ordinal)
       .Select((name, at) =>
       {
         // Names the details list take their first index, and the rest follow in union order. With
