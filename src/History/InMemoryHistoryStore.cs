@@ -107,9 +107,9 @@ internal sealed class InMemoryHistoryStore<T> : IHistoryStore<T>
 
         using (this._gate.EnterScope())
         {
-            // Scopes here compare with ==, which is ordinal, so case must match exactly. The keys
-            // are gathered into a list before any is removed.
-            foreach (var key in this._attachments.Keys.Where(key => key.Scope == scope).ToList())
+            // Scopes here compare ignoring case, as the entries' keys do, so deleting a scope takes
+            // its attachments with it. The keys are gathered into a list before any is removed.
+            foreach (var key in this._attachments.Keys.Where(key => string.Equals(key.Scope, scope, StringComparison.OrdinalIgnoreCase)).ToList())
             {
                 this._attachments.Remove(key);
             }

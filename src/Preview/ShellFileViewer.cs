@@ -39,7 +39,7 @@ public sealed class ShellFileViewer : IFileViewer
             {
                 // Other platforms cannot select the file, so its folder is opened instead; a path
                 // with no directory part is opened itself.
-                Launch(Path.GetDirectoryName(path) ?? path);
+                Launch(Path.GetDirectoryName(path) is { Length: > 0 } folder ? folder : path);
             }
         }, cancellationToken);
     }

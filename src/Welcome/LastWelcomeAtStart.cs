@@ -15,7 +15,8 @@ internal sealed class LastWelcomeAtStart : ILastWelcomeAtStart
         // The welcome is stored before `_asked` is checked. If `Take` already ran, whichever of
         // the two runs last sees the other's write, so the welcome never lingers after the one
         // hand-out.
-        Volatile.Write(ref _read, welcome);
+        // The exchange is a full fence, so the read of `_asked` below is not moved before it.
+        Interlocked.Exchange(ref _read, welcome);
         if (Volatile.Read(in _asked) == 1)
         {
             Volatile.Write(ref _read, null);

@@ -153,7 +153,12 @@ public sealed partial class DesktopWindowSizes : IDisposable
         _windows.BoundsChanged -= Kept;
 
         // Written on the calling thread, so the last change reaches the file before disposing
-        // returns.
+        // returns, even one the writer has taken but not yet written.
+        lock (_gate)
+        {
+            _toWrite |= _told > Interlocked.Read(ref _written);
+        }
+
         if (Pending() is { } pending)
         {
             WriteOnce(pending.Kept, pending.Version);
