@@ -356,7 +356,7 @@ public static class ServiceCollectionExtensions
             // typed by DesktopSettingsFile, so its messages are grouped under the settings file.
             var file = new DesktopJsonFile<JsonObject>(
                 provider.GetRequiredService<IAppDataFolder>(),
-                "settings.json",
+                DesktopSettingsFile.FileName,
                 DesktopSettingsJsonContext.Default.JsonObject,
                 new JsonObject(),
                 provider.GetService<TimeProvider>() ?? TimeProvider.System,
@@ -535,7 +535,7 @@ public static class ServiceCollectionExtensions
         // LastWelcomeStore.Nothing stands in when there is none.
         services.TryAddSingleton(provider => new DesktopJsonFile<LastWelcome>(
             provider.GetRequiredService<IAppDataFolder>(),
-            "last-welcome.json",
+            LastWelcomeStore.FileName,
             LastWelcomeJsonContext.Default.LastWelcome,
             LastWelcomeStore.Nothing,
             provider.GetService<TimeProvider>() ?? TimeProvider.System,
@@ -577,7 +577,7 @@ public static class ServiceCollectionExtensions
         services.AddSingleton<IWindowArrangementStore>(provider => provider.SignedUp(new WindowArrangementFile(
             new DesktopJsonFile<WindowLayoutRecord>(
                 provider.GetRequiredService<IAppDataFolder>(),
-                "window-layout.json",
+                WindowArrangementFile.FileName,
                 WindowLayoutJsonContext.Default.WindowLayoutRecord,
                 WindowLayoutRecords.Write(WindowArrangements.Of(declared, null)),
                 provider.GetService<TimeProvider>() ?? TimeProvider.System,
@@ -641,7 +641,7 @@ public static class ServiceCollectionExtensions
         services.AddSingleton(provider => provider.SignedUp(new EditorSessionsFile<TSession>(
             new DesktopJsonFile<EditorSessionsRecord>(
                 provider.GetRequiredService<IAppDataFolder>(),
-                "editor-sessions.json",
+                EditorSessionsFile<TSession>.FileName,
                 EditorSessionsJsonContext.Default.EditorSessionsRecord,
                 EditorSessionsRecord.Empty,
                 provider.GetService<TimeProvider>() ?? TimeProvider.System,
@@ -999,11 +999,7 @@ public static class ServiceCollectionExtensions
     {
         // The seed is copied, so later changes to the caller's sequence do not reach the store. A
         // null seed gives an empty store.
-        var initial = new List<SavedProject<TDetails>> { };
-
-        initial.AddRange(seed ?? []);
-
-        var projects = initial.AsReadOnly();
+        var projects = new List<SavedProject<TDetails>>(seed ?? []).AsReadOnly();
 
         // A null entry is refused with ArgumentNullException under the name of the seed parameter.
         if (projects.Any(project => project is null))
@@ -1256,7 +1252,7 @@ public static class ServiceCollectionExtensions
         // DialogSizesRecord.Accepts is replaced by DialogSizesRecord.Empty.
         services.TryAddSingleton(provider => new DesktopJsonFile<DialogSizesRecord>(
             provider.GetRequiredService<IAppDataFolder>(),
-            "dialog-sizes.json",
+            DialogSizesHandler.FileName,
             DialogSizesJsonContext.Default.DialogSizesRecord,
             DialogSizesRecord.Empty,
             provider.GetService<TimeProvider>() ?? TimeProvider.System,

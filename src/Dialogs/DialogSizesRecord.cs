@@ -18,13 +18,13 @@ internal sealed record DialogSizesRecord
 	/// A record is accepted only when every key is non-blank and every size is non-null with
 	/// positive width and height; an empty map passes.
 	/// </summary>
-	public static bool Accepts(DialogSizesRecord @record) => @record.Sizes != null && @record.Sizes.All((System.Collections.Generic.KeyValuePair<string, DesktopDialogSize> entry) =>
+	public static bool Accepts(DialogSizesRecord record) => record.Sizes != null && record.Sizes.All(entry =>
 	{
 		if (!string.IsNullOrWhiteSpace(entry.Key))
 		{
-			var s = entry.Value;
+			var size = entry.Value;
 
-			return s != null && s.Width > 0 && s.Height > 0;
+			return size != null && size.Width > 0 && size.Height > 0;
 		}
 
 		return false;
@@ -52,13 +52,13 @@ internal sealed record DialogSizesRecord
 			return this;
 		}
 
-		var s = new Dictionary<string, DesktopDialogSize>(Sizes, System.StringComparer.Ordinal);
+		var sizes = new Dictionary<string, DesktopDialogSize>(Sizes, System.StringComparer.Ordinal);
 
-		s.Remove(key);
+		sizes.Remove(key);
 
 		return new DialogSizesRecord
 		{
-			Sizes = s
+			Sizes = sizes
 		};
 	}
 }
