@@ -56,7 +56,7 @@ public sealed record AwsCredentialSettings
 
         // A region is optional for every source. A blank region is none, and a written one is
         // trimmed before it is checked, so " eu-west-1 " is checked as "eu-west-1".
-        var written = string.IsNullOrWhiteSpace(region) ? (string?)null : region.Trim();
+        var written = string.IsNullOrWhiteSpace(region) ? null : region.Trim();
 
         if (written is not null && !AwsRegions.IsRegion(written))
             refusals.Add(new() { Field = AwsCredentialField.Region, Reason = AwsCredentialRefusalReason.RegionInvalid });

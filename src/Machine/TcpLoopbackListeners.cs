@@ -25,7 +25,7 @@ public sealed class TcpLoopbackListeners : ILoopbackListeners
         // The range is checked here, before the IPv6 probe, so a bad port throws rather than being
         // reported as unavailable.
         ArgumentOutOfRangeException.ThrowIfNegative(port);
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, 65535);
+        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, IPEndPoint.MaxPort);
 
         // Without IPv6 a listener on ::1 can't start, so the refusal comes back without trying.
         if (!Socket.OSSupportsIPv6) return LoopbackListening.Refused(LoopbackRefusal.Unavailable);
@@ -36,7 +36,7 @@ public sealed class TcpLoopbackListeners : ILoopbackListeners
     private static LoopbackListening Listen(IPAddress loopback, int port)
     {
         ArgumentOutOfRangeException.ThrowIfNegative(port);
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, 65535);
+        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, IPEndPoint.MaxPort);
 
         // Port 0 lets the OS pick a free port; the listener reads the port it got from its
         // endpoint.

@@ -16,10 +16,9 @@ public static class DevFlowAgentPort
         // isFree is asked only for a port that passes the other checks, never for the default or a
         // non-positive one.
         ArgumentNullException.ThrowIfNull(isFree);
-        var port = builtPort;
         // Zero, negatives and the package default all give null, as does a missing port; 9300
         // gives 9300 only when free.
-        if (port is int given && given > 0 && given != DefaultOfThePackage)
+        if (builtPort is int given && given > 0 && given != DefaultOfThePackage)
         {
             return isFree(given) ? given : null;
         }

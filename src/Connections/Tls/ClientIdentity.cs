@@ -72,24 +72,20 @@ public sealed record ClientIdentity
             case ClientIdentityKind.Pem:
                // A combined file given as both certificate and key is listed once; blank or null
                // paths are dropped.
-               IReadOnlyList<string> files = [.. new[] { CertificateFile, KeyFile }
+               return [.. new[] { CertificateFile, KeyFile }
                   .OfType<string>()
                   .Where(file => !string.IsNullOrWhiteSpace(file))
                   .Distinct(System.StringComparer.Ordinal)];
-
-               return files;
 
             case ClientIdentityKind.Pkcs12:
                // A blank store path yields no file at all rather than an empty entry.
                if (!string.IsNullOrWhiteSpace(KeystoreFile))
                {
-                  IReadOnlyList<string> keystore = [KeystoreFile];
-                  return keystore;
+                  return [KeystoreFile];
                }
                else
                {
-                  IReadOnlyList<string> empty = [];
-                  return empty;
+                  return [];
                }
 
             default:

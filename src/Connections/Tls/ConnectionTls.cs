@@ -49,12 +49,10 @@ public sealed record ConnectionTls
    {
       get
       {
-         IReadOnlyList<string> all = [.. CaFiles
+         return [.. CaFiles
             .Where(file => !string.IsNullOrWhiteSpace(file))
             .Concat(ClientIdentity.Files)
             .Distinct(System.StringComparer.Ordinal)];
-
-         return all;
       }
    }
 
@@ -177,8 +175,7 @@ public sealed record ConnectionTls
                }
                else
                {
-                  string keystore = keystoreFile.Trim();
-                  chosen = ClientIdentity.Pkcs12(keystore, hasPassword);
+                  chosen = ClientIdentity.Pkcs12(keystoreFile.Trim(), hasPassword);
                }
 
                break;

@@ -40,10 +40,8 @@ internal sealed class ReadTrustedCertificateAuthoritiesHandler
       System.ArgumentNullException.ThrowIfNull(query.Files);
 
       // Nothing after the await needs the caller's context.
-      var reading = await material
+      return await material
          .LoadAuthoritiesAsync(query.Files, cancellationToken)
          .ConfigureAwait(false);
-
-      return reading;
    }
 }
