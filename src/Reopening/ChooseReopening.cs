@@ -20,28 +20,6 @@ namespace Jalronor.Sdk.Desktop.Reopening;
 public sealed record ChooseReopening(bool AtStart) : ICommand;
 
 /// <summary>
-/// What the reopening concern keeps: the at-start choice and the remembered project.
-/// Immutable, with <c>required</c> members and the <c>with</c>-only way of changing it.
-/// </summary>
-public sealed record DesktopReopening
-{
-    /// <summary>The at-start decision — whether a remembered project reopens at the next start.</summary>
-    public required bool AtStart { get; init; }
-
-    /// <summary>The remembered project path.</summary>
-    public required string Project { get; init; }
-
-    /// <summary>
-    /// The default a FIRST start persists: reopen at start, and NOTHING remembered.
-    /// </summary>
-    public static DesktopReopening Default { get; } = new()
-    {
-        AtStart = true,
-        Project = null!,
-    };
-}
-
-/// <summary>
 /// Remembers the at-start project and the user's choice in one settings section, and hands the
 /// project out once per process. Keeping is SERIALIZED. A write failure (disk full, an AV lock —
 /// IOException; a denied directory — UnauthorizedAccessException) is LOGGED and suppressed:
@@ -138,7 +116,7 @@ internal sealed class ReopeningAtStart(
         finally
         {
             // The previous count is not needed.
-            _ = _keeping.Release();
+            _keeping.Release();
         }
     }
 }

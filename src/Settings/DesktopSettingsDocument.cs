@@ -160,10 +160,10 @@ internal static class DesktopSettingsDocument {
                                         TValue otherwise) {
         // Trimmed first, so " dark " matches Dark; null matches nothing and answers otherwise.
         string wanted = text?.Trim();
-        foreach ((string, TValue) candidate in names) {
-            if (string.Equals(candidate.Item1, wanted,
+        foreach ((string Name, TValue Value) candidate in names) {
+            if (string.Equals(candidate.Name, wanted,
                     StringComparison.OrdinalIgnoreCase)) {
-                return candidate.Item2;
+                return candidate.Value;
             }
         }
 

@@ -28,7 +28,7 @@ namespace Jalronor.Sdk.Desktop.Welcome
         /// <summary>
         /// 512 KiB, counted in UTF-8 bytes of the markup alone, not of the whole JSON file.
         /// </summary>
-        private const int MaximumHtmlBytes = 524288;
+        private const int MaximumHtmlBytes = KeepLastWelcome.MaximumHtmlBytes;
 
         public LastWelcomeStore(DesktopJsonFile<LastWelcome> file, IOptions<DesktopUpdatesOptions> options, ILogger<LastWelcomeStore> log)
         {
