@@ -186,8 +186,8 @@ internal sealed class HistoryFiles<T>(
 
         // Both caches are cleared only after every delete succeeded, so the next read starts again
         // from disk.
-        _ = _files.TryRemove(scope, out _);
-        _ = _entries.TryRemove(scope, out _);
+        _files.TryRemove(scope, out _);
+        _entries.TryRemove(scope, out _);
     }
 
     static void DeleteTheFile(string path)
@@ -213,13 +213,13 @@ internal sealed class HistoryFiles<T>(
     /// </summary>
     DesktopJsonFile<HistoryRecord> FileOf(string scope) => _files.GetOrAdd(
         scope,
-        static (s, files) => new DesktopJsonFile<HistoryRecord>(
-            files._folder, System.IO.Path.Combine(files.RelativeFolder, s + ".json"),
+        static (scope, files) => new DesktopJsonFile<HistoryRecord>(
+            files._folder, System.IO.Path.Combine(files.RelativeFolder, scope + ".json"),
             HistoryJsonContext.Default.HistoryRecord,
             HistoryRecord.Empty,
             files._clock,
             files._log,
-            @record => @record.Entries is not null && @record.Entries.All(entry => entry is not null)),
+            record => record.Entries is not null && record.Entries.All(entry => entry is not null)),
         this);
 
     string AttachmentOf(string scope, Guid attachment) => System.IO.Path.Combine(

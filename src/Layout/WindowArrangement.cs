@@ -175,14 +175,14 @@ public sealed record WindowArrangement : IEquatable<WindowArrangement>
         var position = PositionOf(name);
         // Example: a left window of size 300 with 200 remembered for the other axis, moved under,
         // takes max(200, floor under) and remembers 300.
-        var enriched = !AcrossTheAxis(position, side) ? position : position with
+        var turned = !AcrossTheAxis(position, side) ? position : position with
         {
             Size = Math.Max(position.OtherAxisSize ?? ToolWindowSizing.DefaultSizeOn(side), ToolWindowSizing.MinimumOn(side)),
             OtherAxisSize = position.Size,
         };
         // Moving always leaves any split. A floating window lands docked, and any other mode is
         // kept.
-        var moved = enriched with { Side = side, Share = null, Mode = position.Mode == ToolWindowMode.Floating ? ToolWindowMode.Docked : position.Mode };
+        var moved = turned with { Side = side, Share = null, Mode = position.Mode == ToolWindowMode.Floating ? ToolWindowMode.Docked : position.Mode };
         // Orders are settled first. Then a window left alone on a side, old or new, loses a share
         // that no longer splits anything.
         var windows = EndLoneSplits(Ordered(Windows.SetItem(name, moved), name, side, order));
@@ -497,7 +497,7 @@ public sealed record WindowArrangement : IEquatable<WindowArrangement>
 
     /// <summary>The least a window on the side may be along the axis its size does not measure.</summary>
     private static int OtherAxisMinimumOn(ToolWindowSide side) => ToolWindowSizing.IsUnder(side)
-        ? 180 : 120;
+        ? ToolWindowSizing.MinimumWidth : ToolWindowSizing.MinimumHeight;
 
     /// <summary>True when the position is docked to the side and open.</summary>
     private static bool IsDockedOpenOn(ToolWindowPosition position, ToolWindowSide side)
@@ -596,8 +596,7 @@ public sealed record WindowArrangement : IEquatable<WindowArrangement>
     /// <summary>A maximized window that is no longer open is no longer maximized: the invariant the arrangement holds whichever way a change left it.</summary>
     private WindowArrangement WithWindows(ImmutableDictionary<string, ToolWindowPosition> windows)
     {
-        var maximized = Maximized;
-        return this with { Windows = windows, Maximized = maximized != null && windows[maximized].IsOpen ? maximized : null };
+        return this with { Windows = windows, Maximized = Maximized != null && windows[Maximized].IsOpen ? Maximized : null };
     }
 
     /// <summary>Two arrangements are equal when their every stored map compares equal, entry by entry on the values each surface keeps.</summary>

@@ -47,14 +47,14 @@ public sealed class WindowArrangements
 		ArgumentNullException.ThrowIfNull(@default);
 		// The keys are copied into an ordinal dictionary, whatever comparer the caller's
 		// dictionary used.
-		var ordered = (scopes ?? ImmutableDictionary<string, WindowArrangement>.Empty)
+		var copied = (scopes ?? ImmutableDictionary<string, WindowArrangement>.Empty)
 			.ToImmutableDictionary(StringComparer.Ordinal);
 		// Checked after copying, so a null arrangement is refused before any instance exists.
-		if (ordered.Values.Any(arrangement => arrangement is null))
+		if (copied.Values.Any(arrangement => arrangement is null))
 		{
 			throw new ArgumentNullException(nameof(scopes), "A scope has no arrangement.");
 		}
-		return new(@default, ordered);
+		return new(@default, copied);
 	}
 
 	/// <summary>The arrangement of a view, or <see cref="Default"/> when it has none.</summary>

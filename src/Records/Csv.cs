@@ -12,7 +12,7 @@ internal static class Csv
 		{
 			case RecordFileDelimiter.Comma: return ',';
 			case RecordFileDelimiter.Semicolon: return ';';
-			case RecordFileDelimiter.Tab: return '	';
+			case RecordFileDelimiter.Tab: return '\t';
 		}
 
 		return null;

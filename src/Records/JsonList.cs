@@ -11,7 +11,7 @@ internal static class JsonList
         int most,
         [EnumeratorCancellation] CancellationToken cancellationToken)
     {
-        var text_ = new StringBuilder();
+        var recordText = new StringBuilder();
 
         while (true)
         {
@@ -26,7 +26,7 @@ internal static class JsonList
                     break;
                 }
 
-                _ = await text.ReadAsync(cancellationToken).ConfigureAwait(false);
+                await text.ReadAsync(cancellationToken).ConfigureAwait(false);
             }
 
             if (next < 0)
@@ -50,7 +50,7 @@ internal static class JsonList
             // This is the line of the element's first non-whitespace character.
             var startedAt = text.Line;
 
-            text_ = Builders.Emptied(text_);
+            recordText = Builders.Emptied(recordText);
 
             // Depth counts brackets and braces together and ignores those inside strings, so only
             // a top-level ',' or ']' ends the element. Pairing is left to the parser.
@@ -101,14 +101,14 @@ internal static class JsonList
                 {
                     // Past `most` characters the text is dropped, but scanning continues so the
                     // element's end is still found.
-                    if (text_.Length == most)
+                    if (recordText.Length == most)
                     {
                         tooLarge = true;
-                        text_ = Builders.Emptied(text_);
+                        recordText = Builders.Emptied(recordText);
                     }
                     else
                     {
-                        text_.Append(character);
+                        recordText.Append(character);
                     }
                 }
             }
@@ -119,7 +119,7 @@ internal static class JsonList
                     Line = startedAt,
                     Fault = RecordFileFault.RecordTooLarge,
                 }
-                : JsonRecord.Of(text_.ToString(), startedAt);
+                : JsonRecord.Of(recordText.ToString(), startedAt);
 
             // Input ended inside an element. With "[1" the entry for 1 comes first, then
             // UnclosedList.

@@ -244,20 +244,20 @@ public sealed record RecordFileWriter<T>
 
         // Nothing awaits this disposal, so whatever it ends in is swallowed rather than
         // left unobserved.
-        Task enlisting;
+        Task disposing;
 
         try
         {
             // A DisposeAsync that throws before returning is turned into a task, so it is
             // swallowed the same way.
-            enlisting = enumerator.DisposeAsync().AsTask();
+            disposing = enumerator.DisposeAsync().AsTask();
         }
         catch (Exception exception)
         {
-            enlisting = Task.FromException(exception);
+            disposing = Task.FromException(exception);
         }
 
-        await enlisting.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+        await disposing.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
     }
 
     static async Task FlushAsync(Stream destination, ArrayBufferWriter<byte> buffer)

@@ -126,18 +126,18 @@ internal sealed class EditorSessionsFile<TSession> : IEditorSessionStore<TSessio
 		// A file that was moved aside is not filled from the earlier store; what was read is
 		// written back at once so a good file stands in its place.
 		if (reading.MovedAside is not null) return await WriteOrLogAsync(read, cancellationToken).ConfigureAwait(false);
-		IReadOnlyDictionary<string, TSession>? elder;
-		try { elder = await _earlier.ReadAsync(cancellationToken).ConfigureAwait(false); }
+		IReadOnlyDictionary<string, TSession>? earlier;
+		try { earlier = await _earlier.ReadAsync(cancellationToken).ConfigureAwait(false); }
 		catch (Exception error) when (error is not OperationCanceledException)
 		{ EditorSessionsFileLog.EarlierUnreadable(_log, _file.FullPath, error.GetType().Name);
 			// An earlier store that fails to read is logged and skipped, so every scope starts
 			// fresh; cancellation is still passed on.
 			return _kept = read; }
-		if (elder is null) return _kept = read;
-		EditorSessions<TSession> elders = EditorSessions<TSession>.Of(_fresh, elder);
+		if (earlier is null) return _kept = read;
+		EditorSessions<TSession> earlierSessions = EditorSessions<TSession>.Of(_fresh, earlier);
 		// The sessions from the earlier store replace what the missing file gave, and are written
 		// at once so the next run reads them from the file.
-		return await WriteOrLogAsync(read.Changed(WholeOf(read), elders, _typeInfo), cancellationToken).ConfigureAwait(false); }
+		return await WriteOrLogAsync(read.Changed(WholeOf(read), earlierSessions, _typeInfo), cancellationToken).ConfigureAwait(false); }
 	private async ValueTask<Kept> WriteOrLogAsync(Kept kept, CancellationToken cancellationToken)
 	{ _kept = kept;
 		try { await _file.WriteAsync(RecordOf(kept), cancellationToken).ConfigureAwait(false); }
