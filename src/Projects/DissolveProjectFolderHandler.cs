@@ -21,10 +21,9 @@ internal sealed class DissolveProjectFolderHandler<TDetails>(ISavedProjectsStore
                 return null;
             // Projects in the folder end up in no folder. Every other project keeps its place in
             // the list.
-            IReadOnlyList<SavedProject<TDetails>> changed = [.. saved.Select(project => SavedProjectFolders.IsIn(project, name)
+            return [.. saved.Select(project => SavedProjectFolders.IsIn(project, name)
                 ? project.MovedTo(null)
                 : project)];
-            return changed;
         }, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -33,14 +33,12 @@ internal sealed class DuplicateSavedProjectHandler<TDetails>(
             {
                 // The copy name is picked inside the update, against the list being saved, so two
                 // duplicates in quick succession cannot both get the same name.
-                var base2 = original.Name;
-                var name = SavedProjectCopyName.Of(base2, [.. saved.Select(project => project.Name)],
+                var name = SavedProjectCopyName.Of(original.Name, [.. saved.Select(project => project.Name)],
                     CultureInfo.CurrentUICulture);
                 // copy is set only here. The return below relies on UpdateAsync having run this
                 // callback whenever it returns without throwing.
                 copy = original.CopiedAs(id, name, clock.GetUtcNow());
-                IReadOnlyList<SavedProject<TDetails>> projectsAfter = [.. saved, copy];
-                return projectsAfter;
+                return [.. saved, copy];
             }, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception)

@@ -17,6 +17,6 @@ public static class IdentityColorChoice
             hash = unchecked((hash ^ value) * Prime);
         // The remainder is used directly as the enum value, so IdentityColor's members must run
         // from 0 to count-1.
-        return (IdentityColor)(int)(hash % (uint)Enum.GetValues<IdentityColor>().Length);
+        return (IdentityColor)(hash % (uint)Enum.GetValues<IdentityColor>().Length);
     }
 }

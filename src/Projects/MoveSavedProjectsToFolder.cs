@@ -39,9 +39,8 @@ internal sealed class MoveSavedProjectsToFolderHandler<TDetails>(ISavedProjectsS
             // A folder already matched by Named is reused, so the moved projects join it rather
             // than a second spelling of it.
             var destination = folder is not null ? SavedProjectFolders.Named(saved, folder) ?? folder : null!;
-            IReadOnlyList<SavedProject<TDetails>> updated = [.. saved.Select(project => moved.Contains(project.Id.Value)
+            return [.. saved.Select(project => moved.Contains(project.Id.Value)
                 ? project.MovedTo(destination) : project)];
-            return updated;
         }, cancellationToken).ConfigureAwait(false);
         return found ? ProjectOrganizeAnswer.Done() : ProjectOrganizeAnswer.Refused(ProjectOrganizeRefusal.ProjectGone);
     }

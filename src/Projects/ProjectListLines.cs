@@ -218,8 +218,8 @@ public sealed class ProjectListLines
 		ArgumentNullException.ThrowIfNull(shelves);
 
 		// Copied so lookups ignore case; a null or empty set shares NoneClosed.
-		var closed = collapsed is { Count: > 0 } auditioned
-			? new HashSet<string>(auditioned, StringComparer.OrdinalIgnoreCase)
+		var closed = collapsed is { Count: > 0 } given
+			? new HashSet<string>(given, StringComparer.OrdinalIgnoreCase)
 			: NoneClosed;
 
 		var lines = new List<ProjectLine>();
@@ -284,15 +284,13 @@ public sealed class ProjectListLines
 	{
 		// A project is looked for before a folder; a project not on the list still lets the folder
 		// match.
-		var found = selection is { } wearing
-			? wearing.Project is { } project && _projectAt.TryGetValue(project, out var at)
+		return selection is { } chosen
+			? chosen.Project is { } project && _projectAt.TryGetValue(project, out var at)
 				? at
-				: wearing.Folder is { } folder && _folderAt.TryGetValue(folder, out var deeper)
-					? deeper
+				: chosen.Folder is { } folder && _folderAt.TryGetValue(folder, out var folderAt)
+					? folderAt
 					: -1
 			: -1;
-
-		return found;
 	}
 
 	/// <summary>The index of the line <paramref name="selection"/> answers to, or else the first project line, or else the first folder line, or <c>-1</c> when there is neither.</summary>

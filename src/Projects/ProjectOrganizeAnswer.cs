@@ -29,13 +29,13 @@ public sealed record ProjectOrganizeAnswer
 		// so a new check's code needs a case of its own before it can reach a caller.
 		return error.Code switch
 		{
-			"desktop.projects.folder_required" => Refused(ProjectOrganizeRefusal.FolderRequired),
+			SavedProjectErrors.FolderRequiredCode => Refused(ProjectOrganizeRefusal.FolderRequired),
 
-			"desktop.projects.folder_too_long" => Refused(ProjectOrganizeRefusal.FolderTooLong),
-			"desktop.projects.folder_has_slash" => Refused(ProjectOrganizeRefusal.FolderHasSlash),
-			"desktop.projects.folder_taken" => Refused(ProjectOrganizeRefusal.FolderTaken),
-			"desktop.projects.name_required" => Refused(ProjectOrganizeRefusal.NameRequired),
-			"desktop.projects.name_too_long" => Refused(ProjectOrganizeRefusal.NameTooLong),
+			SavedProjectErrors.FolderTooLongCode => Refused(ProjectOrganizeRefusal.FolderTooLong),
+			SavedProjectErrors.FolderHasSlashCode => Refused(ProjectOrganizeRefusal.FolderHasSlash),
+			SavedProjectErrors.FolderTakenCode => Refused(ProjectOrganizeRefusal.FolderTaken),
+			SavedProjectErrors.NameRequiredCode => Refused(ProjectOrganizeRefusal.NameRequired),
+			SavedProjectErrors.NameTooLongCode => Refused(ProjectOrganizeRefusal.NameTooLong),
 
 			_ => throw new ArgumentOutOfRangeException(nameof(error), error.Code, "The error is not one of a saved project."),
 		};

@@ -44,7 +44,7 @@ public static class SavedProjectErrors
 
     /// <summary>Against <c>Folder</c> - the one carrying the cap of 60 characters.</summary>
     public static Error FolderTooLong() => Folder(FolderTooLongCode,
-        $"The name of a folder has at most {60} characters.");
+        $"The name of a folder has at most {ProjectFolderName.MaximumLength} characters.");
 
     /// <summary>Against <c>Folder</c> - the one carrying "The name of a folder holds no '/'.".</summary>
     public static Error FolderHasSlash() => Folder(FolderHasSlashCode, "The name of a folder holds no '/'.");

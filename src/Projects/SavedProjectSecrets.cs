@@ -159,7 +159,7 @@ public sealed class SavedProjectSecrets
         // index among missing, which keeps them after the listed ones and in asked order. With
         // SecretNames ["token", "key"] and missing ["extra", "key"], key gets 1 and extra gets 2 +
         // 0 = 2, giving ["key", "extra"].
-        return project.Missing(missing.Select((name, at) => (name, position: order.IndexOf(name) is int s and >= 0 ? s : order.Count + at)).OrderBy(secret => secret.position).Select(secret => secret.name));
+        return project.Missing(missing.Select((name, at) => (name, position: order.IndexOf(name) is int index and >= 0 ? index : order.Count + at)).OrderBy(secret => secret.position).Select(secret => secret.name));
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public sealed record SavedProjectShelves<T>
             Favorites = [.. all.Where(favorite)],
             Loose = [.. notFavorite.Where(project => folderOf(project) is null)],
             Folders = [.. notFavorite.Where(project => folderOf(project) is not null)
-                .GroupBy(folderOf, (IEqualityComparer<string?>)StringComparer.OrdinalIgnoreCase)
+                .GroupBy(folderOf, StringComparer.OrdinalIgnoreCase)
                 .OrderBy(folder => folder.Key, Alphabetical)
                 .Select(folder => new SavedProjectFolder<T> { Name = folder.Key!, Projects = [.. folder] })]
         };

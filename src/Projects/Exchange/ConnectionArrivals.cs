@@ -152,7 +152,7 @@ public static class ConnectionArrivals
         // Formatting with an empty stem measures what the number adds in this culture. If that is
         // 4 characters, the stem may have 96. At number 10 the overhead grows by one.
         var overhead = string.Format(culture, pattern, string.Empty, number).Length;
-        var limit = 100 - overhead;
+        var limit = SavedProjectName.MaximumLength - overhead;
         // The original is cut only when it would push the numbered name past the limit.
         var stem = original.Length <= limit ? original : SavedProjectCopyName.Cut(original, limit);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -158,8 +159,8 @@ internal sealed class ExportSavedProjectsHandler<TDetails> : ICommandHandler<Exp
         // Names the details list take their first index, and the rest follow in union order. With
         // order [a, b] and union [x, b, a], x gets 2+0=2, so the result is a, b, x. No two names
         // share a position.
-        var i = order.IndexOf(name);
-        return (name, position: i >= 0 ? i : order.Count + at);
+        var index = order.IndexOf(name);
+        return (name, position: index >= 0 ? index : order.Count + at);
       })
       .OrderBy(secret => secret.position)
       .Select(secret => secret.name);
@@ -167,7 +168,7 @@ internal sealed class ExportSavedProjectsHandler<TDetails> : ICommandHandler<Exp
     return new ExchangedConnection<TDetails>
     {
       Project = project,
-      SecretsGiven = new ListView<string>([.. asked.Where(name => !carry || !kept.ContainsKey(name))]),
+      SecretsGiven = new ReadOnlyCollection<string>([.. asked.Where(name => !carry || !kept.ContainsKey(name))]),
       SecretsCarried = carry
         ? kept
         : new Dictionary<string, string>(StringComparer.Ordinal),
