@@ -177,15 +177,15 @@ public sealed class DesktopUpdateOffer : IDisposable
 
 		// The download gets only the disposal token. The caller's token below only stops this
 		// wait.
-		var downloadedTo = _disposing.Token;
+		var disposing = _disposing.Token;
 		Task downloading;
 		try
 		{
 			// A synchronous throw from starting the download is caught here and marks the offer
 			// failed, unless it is a cancellation by disposal.
-			downloading = AppliedAsync(_updates.ApplyAsync(offered.Update, new Downloaded(this), MayRestartAsync, downloadedTo));
+			downloading = AppliedAsync(_updates.ApplyAsync(offered.Update, new Downloaded(this), MayRestartAsync, disposing));
 		}
-		catch (System.Exception exception) when (exception is not OperationCanceledException || !downloadedTo.IsCancellationRequested)
+		catch (System.Exception exception) when (exception is not OperationCanceledException || !disposing.IsCancellationRequested)
 		{
 			_logger.LogWarning(exception, "The update of the desktop app to {Version} could not be downloaded.", offered.Update.Version);
 			OfferAgain(true);
@@ -202,7 +202,7 @@ public sealed class DesktopUpdateOffer : IDisposable
 			OfferAgain(false);
 			return;
 		}
-		catch (OperationCanceledException) when (!downloadedTo.IsCancellationRequested)
+		catch (OperationCanceledException) when (!disposing.IsCancellationRequested)
 		{
 			// The caller stopped waiting, and the download goes on: the offer stays downloading, so
 			// no second download starts, until a fault or cancellation of this one ends it.
@@ -217,7 +217,7 @@ public sealed class DesktopUpdateOffer : IDisposable
 			}, CancellationToken.None, TaskContinuationOptions.NotOnRanToCompletion, TaskScheduler.Default);
 			throw;
 		}
-		catch (System.Exception exception) when (exception is not OperationCanceledException || !downloadedTo.IsCancellationRequested)
+		catch (System.Exception exception) when (exception is not OperationCanceledException || !disposing.IsCancellationRequested)
 		{
 			_logger.LogWarning(exception, "The update of the desktop app to {Version} could not be downloaded.", offered.Update.Version);
 			OfferAgain(true);
